@@ -1,0 +1,6 @@
+/// <summary>
+/// No members; the constructor does nothing.
+/// </summary>
+public class ProtectionContaiment{
+	public ProtectionContaiment(){}
+}
