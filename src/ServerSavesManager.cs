@@ -186,7 +186,7 @@ public class ServerSavesManager : MonoBehaviour
         return currentPlayerStats;
     }
 
-    public void RequestLoadAll(Action<bool> onFinished, Action onFailed)
+    public void RequestLoadAll(Action<bool> onFinished, Action onFailed = null)
     {
         // Neither callback is invoked in this case.
         if (!IsAbleToReachServer)
