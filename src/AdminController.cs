@@ -105,14 +105,14 @@ public class AdminController : MonoBehaviour
     }
     
     /// <summary>
-    /// Makes the same write as RequestCreateGroup: the stored node is overwritten in full with the
-    /// serialized _group, and a groupId that is not yet stored creates a new node.
+    /// Writes only the fields of the serialized _group into the stored node, so its Users and the
+    /// rest stored under the group stay; a groupId that is not yet stored creates a new node.
     /// </summary>
     public void RequestUpdateGroud(FirebaseGroup _group)
     {
         Debug.Log("update group");
         string json = JsonUtility.ToJson(_group);
-        groupReference.Child(_group.groupId).SetRawJsonValueAsync(json).ContinueWith(task =>
+        groupReference.Child(_group.groupId).UpdateChildrenAsync(JsonConvert.DeserializeObject<Dictionary<string, object>>(json)).ContinueWith(task =>
         {
             if (task.IsFaulted)
             {
