@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Firebase.Database;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -28,6 +29,27 @@ public abstract class GameTest
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// Writes a value into the database as the game or the admin tool stores it.
+    /// </summary>
+    protected static void Store(string path, object value)
+    {
+        FirebaseDatabase.DefaultInstance.RootReference.Child(path).SetRawJsonValueAsync(JsonConvert.SerializeObject(value));
+    }
+
+    protected static string Stored(string path)
+    {
+        return FirebaseDatabase.DefaultInstance.RootReference.Child(path).GetValueAsync().Result.GetRawJsonValue();
+    }
+
+    protected static FirebaseUser Player(string id, string login, int level, int score, int rightAnswers)
+    {
+        var player = new FirebaseUser { UserId = id, Login = login };
+        player.LevelsState.Add(new FirebaseUser.LevelSaveState { LevelIndex = level, Stars = 3, Score = score });
+        player.QuizValues.Statuses.Add(new IndexedStatusData { Index = 0, Status = rightAnswers });
+        return player;
     }
 
     protected static void Run(float seconds = 0.05f)
