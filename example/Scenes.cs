@@ -26,7 +26,7 @@ public static class Scenes
         root.SetActive(false);
         AdminUIController ui = Add<AdminUIController>(root, "");
         Add<AdminController>(root, "");
-        ui.groupsWindows = Node(root, "Groups");
+        ui.groupsWindows = Add<AllGroupUI>(root, "Groups").gameObject;
         ui.groupRoot = Node(root, "Groups/Grid").transform;
         Click(root, "Groups/Grid/Add", ui.showAddGroupWindow);
 
