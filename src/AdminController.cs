@@ -175,7 +175,9 @@ public class AdminController : MonoBehaviour
         // Cleared first so that groups deleted elsewhere drop out of the list.
         allGroupList.Clear();
         Debug.Log("start parse groups");
-        Dictionary<string, object> dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
+        // With no group stored there is no text; that reads as no groups, so the last delete empties
+        // the grid.
+        Dictionary<string, object> dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(json ?? "{}");
         foreach (object value in dictionary.Values)
         {
             // Each value comes back as a parsed JSON object. ToString turns it back into text so

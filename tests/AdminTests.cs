@@ -114,6 +114,11 @@ public class AdminTests : GameTest
         Assert.Equal(2, Grid.childCount);
         Assert.Equal("initech", EntryName(1));
         Assert.True(Shown(admin, "Groups"));
+
+        Press(Grid.GetChild(1).gameObject, "Edit");
+        Press(admin, "Edit/Delete");
+        Run();
+        Assert.Equal(1, Grid.childCount);
     }
 
     [Fact]
