@@ -112,8 +112,8 @@ namespace Firebase.Database
                 {
                     parent[full[full.Length - 1]] = value;
                 }
-                tree = Prune(tree) as JObject ?? new JObject();
             }
+            tree = Prune(tree) as JObject ?? new JObject();
             for (int i = 0; i < watched.Length; i++)
             {
                 Dictionary<string, string> after = Children(watched[i].location);
