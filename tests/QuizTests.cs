@@ -185,12 +185,19 @@ public class QuizTests : GameTest
         game.Get<InputField>("Certificate/Background/SendMail/Name").text = "Alice";
         Press(game, "Certificate/Background/Button");
         Assert.True(Shown(game, "Certificate/Background/SendMail"));
+        GlobalGameStateWrapper.CurrentSelectedLevelIndex = 2;
+        Assert.True(Shown(game, "Certificate/Background/SendMail"));
 
         game.Get<InputField>("Certificate/Background/SendMail/Email").text = "alice@example.com";
         Press(game, "Certificate/Background/Button");
         Assert.True(Shown(game, "Certificate/Background/MailSended"));
         string file = Path.Combine(folder, "certificates.txt");
         for (int i = 0; i < 100 && !File.Exists(file); i++)
+        {
+            Run();
+            Thread.Sleep(50);
+        }
+        for (int i = 0; i < 10; i++)
         {
             Run();
             Thread.Sleep(50);

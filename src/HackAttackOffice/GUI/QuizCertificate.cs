@@ -92,10 +92,10 @@ namespace HackAttackOffice.GUI
             TryAgainPanel.SetActive(panelName == TryAgainGuiStr);
             ButtonText.text = SendMailGuiStr == panelName ? SubmitText : CloseText;
 
+            // The button holds only the handler of the panel shown, however often it reopens.
+            CloseButton.onClick.RemoveAllListeners();
             if (SendMailGuiStr == panelName)
             {
-                // Listeners are added on every open, and only Close or a successful submit removes
-                // them, so repeated opens stack handlers.
                 CloseButton.onClick.AddListener(OnButtonSubmitClick);
             }
             else
