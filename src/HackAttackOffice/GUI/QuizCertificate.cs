@@ -144,9 +144,6 @@ namespace HackAttackOffice.GUI
             PlayerPrefs.Save();
 
             SendData(email, name, result.ToString(), groupName);
-            // Clears the submit handler so the close handler added by OpenPanel is the only one
-            // left.
-            CloseButton.onClick.RemoveAllListeners();
             OpenPanel(MailSendedGuiStr);
         }
 
