@@ -11,6 +11,7 @@
 using System;
 using System.Collections.Generic;
 using Firebase.Database;
+using Firebase.Extensions;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -149,7 +150,7 @@ public class AdminController : MonoBehaviour
     /// </summary>
     private void GetGroupList()
     {
-        groupReference.GetValueAsync().ContinueWith(task =>
+        groupReference.GetValueAsync().ContinueWithOnMainThread(task =>
         {
             if (task.IsFaulted)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Firebase;
 using Firebase.Database;
+using Firebase.Extensions;
 using Firebase.Unity.Editor;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -77,7 +78,7 @@ public class FirebaseUserController : MonoBehaviour
 
         DatabaseReference groupReference = this.groupReference.Child(lastSavedGroup).Child(FIREBASE_USERS_ROOT_NAME).Child(lastSavedUserId);
 
-        groupReference.GetValueAsync().ContinueWith(resp =>
+        groupReference.GetValueAsync().ContinueWithOnMainThread(resp =>
         {
             if (!resp.IsCompleted)
             {
@@ -127,7 +128,7 @@ public class FirebaseUserController : MonoBehaviour
             return;
         }
 
-        groupReference.GetValueAsync().ContinueWith(task =>
+        groupReference.GetValueAsync().ContinueWithOnMainThread(task =>
         {
             if (task.IsFaulted)
             {
@@ -208,7 +209,7 @@ public class FirebaseUserController : MonoBehaviour
 
         Debug.Log("Sending...");
 
-        groupReference.Child(group.groupId).Child(FIREBASE_USERS_ROOT_NAME).Child(newUser.UserId).SetRawJsonValueAsync(userSerialized).ContinueWith(task2 =>
+        groupReference.Child(group.groupId).Child(FIREBASE_USERS_ROOT_NAME).Child(newUser.UserId).SetRawJsonValueAsync(userSerialized).ContinueWithOnMainThread(task2 =>
         {
             if (task2.IsFaulted)
             {
@@ -354,7 +355,7 @@ public class FirebaseUserController : MonoBehaviour
         string groupID = PlayerPrefs.GetString("last_saved_group");
         DatabaseReference leaderboardRoot = groupReference.Child(groupID).Child(FIREBASE_STATS_ROOT_NAME);
 
-        leaderboardRoot.GetValueAsync().ContinueWith(resp => {
+        leaderboardRoot.GetValueAsync().ContinueWithOnMainThread(resp => {
             if(!resp.IsCompleted)
             {
                 Debug.LogError("stats load error");
@@ -455,7 +456,7 @@ public class FirebaseUserController : MonoBehaviour
 
         DatabaseReference userReference = groupReference.Child(lastSavedGroup).Child(FIREBASE_USERS_ROOT_NAME).Child(lastSavedUserId);
 
-        userReference.GetValueAsync().ContinueWith(resp => {
+        userReference.GetValueAsync().ContinueWithOnMainThread(resp => {
             if (!resp.IsCompleted)
             {
                 Debug.LogError("user load error");
@@ -491,7 +492,7 @@ public class FirebaseUserController : MonoBehaviour
 
                     string userSerialized = JsonConvert.SerializeObject(userData);
 
-                    userReference.SetRawJsonValueAsync(userSerialized).ContinueWith(resp2 =>
+                    userReference.SetRawJsonValueAsync(userSerialized).ContinueWithOnMainThread(resp2 =>
                     {
                         if (!resp2.IsCompleted)
                         {

@@ -3,13 +3,17 @@
  * for its Realtime Database server at once: one in-memory JSON tree that every reference of
  * FirebaseDatabase.DefaultInstance shares. Writing replaces the node; as in Firebase, nulls and
  * empty objects and arrays are not stored. Answers come at once: a task's ContinueWith runs the
- * continuation right away on the caller's thread, and an exception that it throws is logged and
- * not rethrown, as a faulted continuation task is dropped in Unity. ChildChanged on a location
- * fires when an existing child of it changes anywhere below, not when one is added or removed.
+ * continuation right away on another thread and waits for it, as a plain continuation runs off
+ * Unity's main thread; ContinueWithOnMainThread (Firebase.Extensions) runs it on the main thread.
+ * An exception that a continuation throws is logged and not rethrown, as a faulted continuation
+ * task is dropped in Unity. While Unreachable is set every request fails, as with no network.
+ * ChildChanged on a location fires when an existing child of it changes anywhere below, not when
+ * one is added or removed.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -44,6 +48,11 @@ namespace Firebase.Database
 
         public static FirebaseDatabase DefaultInstance { get; } = new FirebaseDatabase();
 
+        /// <summary>
+        /// Host side: while set, every request fails and changes nothing.
+        /// </summary>
+        public static bool Unreachable;
+
         public DatabaseReference RootReference
         {
             get { return new DatabaseReference(new string[0]); }
@@ -56,6 +65,7 @@ namespace Firebase.Database
         {
             tree = new JObject();
             listeners.Clear();
+            Unreachable = false;
         }
 
         internal static void Listen(string location, EventHandler<ChildChangedEventArgs> handler, bool add)
@@ -174,6 +184,10 @@ namespace Firebase.Database
 
         public DatabaseTask<DataSnapshot> GetValueAsync()
         {
+            if (FirebaseDatabase.Unreachable)
+            {
+                return new DatabaseTask<DataSnapshot>(null) { IsFaulted = true };
+            }
             return new DatabaseTask<DataSnapshot>(new DataSnapshot(FirebaseDatabase.Node(path)?.DeepClone()));
         }
 
@@ -204,12 +218,20 @@ namespace Firebase.Database
         /// </summary>
         public DatabaseTask UpdateChildrenAsync(IDictionary<string, object> update)
         {
+            if (FirebaseDatabase.Unreachable)
+            {
+                return new DatabaseTask { IsFaulted = true };
+            }
             FirebaseDatabase.Write(path, update.Select(pair => (pair.Key.Split('/', StringSplitOptions.RemoveEmptyEntries), pair.Value == null ? null : JToken.FromObject(pair.Value))).ToList());
             return new DatabaseTask();
         }
 
         private DatabaseTask Set(JToken value)
         {
+            if (FirebaseDatabase.Unreachable)
+            {
+                return new DatabaseTask { IsFaulted = true };
+            }
             FirebaseDatabase.Write(path, new[] { (new string[0], value) });
             return new DatabaseTask();
         }
@@ -271,6 +293,10 @@ namespace Firebase.Database
 
     public class DatabaseTask
     {
+        [ThreadStatic]
+        private static bool offMainThread;
+        private static readonly Queue<Action> mainThreadQueue = new Queue<Action>();
+
         public bool IsCompleted
         {
             get { return true; }
@@ -280,10 +306,41 @@ namespace Firebase.Database
 
         public void ContinueWith(Action<DatabaseTask> continuation)
         {
-            Run(() => continuation(this));
+            RunOffMainThread(() => continuation(this));
         }
 
-        protected static void Run(Action continuation)
+        protected static void RunOffMainThread(Action continuation)
+        {
+            var worker = new Thread(() =>
+            {
+                offMainThread = true;
+                Run(continuation);
+            });
+            worker.Start();
+            worker.Join();
+            while (!offMainThread && mainThreadQueue.Count > 0)
+            {
+                Run(mainThreadQueue.Dequeue());
+            }
+        }
+
+        /// <summary>
+        /// Runs the continuation now on the main thread, or, from another thread, once that thread
+        /// is done.
+        /// </summary>
+        internal static void RunOnMainThread(Action continuation)
+        {
+            if (offMainThread)
+            {
+                mainThreadQueue.Enqueue(continuation);
+            }
+            else
+            {
+                Run(continuation);
+            }
+        }
+
+        private static void Run(Action continuation)
         {
             try
             {
@@ -298,16 +355,39 @@ namespace Firebase.Database
 
     public class DatabaseTask<T> : DatabaseTask
     {
+        private readonly T result;
+
         internal DatabaseTask(T result)
         {
-            Result = result;
+            this.result = result;
         }
 
-        public T Result { get; }
+        public T Result
+        {
+            get { return IsFaulted ? throw new AggregateException(new Exception("The database could not be reached.")) : result; }
+        }
 
         public void ContinueWith(Action<DatabaseTask<T>> continuation)
         {
-            Run(() => continuation(this));
+            RunOffMainThread(() => continuation(this));
+        }
+    }
+}
+
+namespace Firebase.Extensions
+{
+    using Firebase.Database;
+
+    public static class TaskExtension
+    {
+        public static void ContinueWithOnMainThread(this DatabaseTask task, Action<DatabaseTask> continuation)
+        {
+            DatabaseTask.RunOnMainThread(() => continuation(task));
+        }
+
+        public static void ContinueWithOnMainThread<T>(this DatabaseTask<T> task, Action<DatabaseTask<T>> continuation)
+        {
+            DatabaseTask.RunOnMainThread(() => continuation(task));
         }
     }
 }

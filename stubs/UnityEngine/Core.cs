@@ -35,7 +35,16 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        private static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        private static readonly Dictionary<string, object> store = new Dictionary<string, object>();
+
+        private static Dictionary<string, object> values
+        {
+            get
+            {
+                Host.CheckMainThread("PlayerPrefs");
+                return store;
+            }
+        }
 
         public static int GetInt(string key, int defaultValue = 0)
         {

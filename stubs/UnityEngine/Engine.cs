@@ -1,15 +1,17 @@
 /*
  * Stand-in for the Unity engine (UnityEngine): objects, components, the scene hierarchy and the
- * lifecycle calls, on one thread and with no rendering. Written from Unity's documented behaviour:
+ * lifecycle calls, with no rendering. Written from Unity's documented behaviour:
  * Awake once when an object is first active in the hierarchy, OnEnable/OnDisable on every change
- * of that, Start before the first Update, Destroy at the end of the frame. The class Host at the
- * end is the host side, the part of the Unity player that the example and the tests play.
+ * of that, Start before the first Update, Destroy at the end of the frame, OnDestroy then, and
+ * GetComponent, SetActive and PlayerPrefs only on the main thread. The class Host at the end is the
+ * host side, the part of the Unity player that the example and the tests play.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -199,16 +201,19 @@ namespace UnityEngine
 
         public T GetComponent<T>()
         {
+            Host.CheckMainThread("GetComponent");
             return components.OfType<T>().FirstOrDefault();
         }
 
         public Component GetComponent(Type type)
         {
+            Host.CheckMainThread("GetComponent");
             return components.FirstOrDefault(type.IsInstanceOfType);
         }
 
         public void SetActive(bool value)
         {
+            Host.CheckMainThread("SetActive");
             if (active != value)
             {
                 active = value;
@@ -355,6 +360,7 @@ namespace UnityEngine
         internal static HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         private static HashSet<KeyCode> keysPressed = new HashSet<KeyCode>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        private static Thread mainThread = Thread.CurrentThread;
 
         /// <summary>
         /// One frame: Start where due, Update, one step of each coroutine, then the frame's Destroys.
@@ -410,6 +416,7 @@ namespace UnityEngine
         /// </summary>
         public static void Reset()
         {
+            mainThread = Thread.CurrentThread;
             foreach (GameObject gameObject in objects)
             {
                 gameObject.destroyed = true;
@@ -419,6 +426,14 @@ namespace UnityEngine
             coroutines.Clear();
             resources.Clear();
             keysPressed.Clear();
+        }
+
+        internal static void CheckMainThread(string member)
+        {
+            if (Thread.CurrentThread != mainThread)
+            {
+                throw new InvalidOperationException(member + " can only be called from the main thread.");
+            }
         }
 
         private static List<MonoBehaviour> ActiveBehaviours()
@@ -436,6 +451,10 @@ namespace UnityEngine
 
         private static void Forget(GameObject gameObject)
         {
+            foreach (MonoBehaviour behaviour in gameObject.components.OfType<MonoBehaviour>().Where(b => b.awoken))
+            {
+                Call(behaviour, "OnDestroy");
+            }
             gameObject.destroyed = true;
             objects.Remove(gameObject);
             foreach (Transform child in gameObject.transform.children)
