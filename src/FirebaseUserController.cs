@@ -59,7 +59,7 @@ public class FirebaseUserController : MonoBehaviour
 
         groupReference.GetValueAsync().ContinueWith(resp =>
         {
-            if (resp.IsCompleted)
+            if (!resp.IsFaulted)
             {
                 string tokenJson = (string)resp.Result.Value;
 
@@ -80,7 +80,7 @@ public class FirebaseUserController : MonoBehaviour
 
         groupReference.GetValueAsync().ContinueWithOnMainThread(resp =>
         {
-            if (!resp.IsCompleted)
+            if (resp.IsFaulted)
             {
                 Debug.LogError("user load error");
                 if (onFail != null)
@@ -356,7 +356,7 @@ public class FirebaseUserController : MonoBehaviour
         DatabaseReference leaderboardRoot = groupReference.Child(groupID).Child(FIREBASE_STATS_ROOT_NAME);
 
         leaderboardRoot.GetValueAsync().ContinueWithOnMainThread(resp => {
-            if(!resp.IsCompleted)
+            if(resp.IsFaulted)
             {
                 Debug.LogError("stats load error");
                 if (onFail != null)
@@ -406,7 +406,7 @@ public class FirebaseUserController : MonoBehaviour
         DatabaseReference leaderboardRoot = groupReference.Child(lastSavedGroup).Child(FIREBASE_STATS_ROOT_NAME);
 
         leaderboardRoot.GetValueAsync().ContinueWith(resp => {
-            if (!resp.IsCompleted)
+            if (resp.IsFaulted)
             {
                 Debug.LogError("stats load error");
             }
@@ -457,7 +457,7 @@ public class FirebaseUserController : MonoBehaviour
         DatabaseReference userReference = groupReference.Child(lastSavedGroup).Child(FIREBASE_USERS_ROOT_NAME).Child(lastSavedUserId);
 
         userReference.GetValueAsync().ContinueWithOnMainThread(resp => {
-            if (!resp.IsCompleted)
+            if (resp.IsFaulted)
             {
                 Debug.LogError("user load error");
                 if (onFail != null)
@@ -494,7 +494,7 @@ public class FirebaseUserController : MonoBehaviour
 
                     userReference.SetRawJsonValueAsync(userSerialized).ContinueWithOnMainThread(resp2 =>
                     {
-                        if (!resp2.IsCompleted)
+                        if (resp2.IsFaulted)
                         {
                             Debug.LogError("user set error");
 

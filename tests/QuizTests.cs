@@ -2,6 +2,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Firebase.Database;
 using HackAttackOffice.Database;
 using HackAttackOffice.GUI;
 using HackAttackOffice.Quiz;
@@ -130,6 +131,13 @@ public class QuizTests : GameTest
         Press(game, "LeaderboardButton");
         Run();
         Assert.Equal("Me", list.GetChild(0).Find("Name").GetComponent<Text>().text);
+        Assert.Equal(1, list.childCount);
+        Press(game, "Leaderboard/Close");
+        Run();
+        FirebaseDatabase.Unreachable = true;
+        Press(game, "LeaderboardButton");
+        Run();
+        Assert.True(Shown(game, "Leaderboard"));
         Assert.Equal(1, list.childCount);
 
         LeaderbordButton.instance.Hide();

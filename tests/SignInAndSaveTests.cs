@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Firebase.Database;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
@@ -114,6 +115,23 @@ public class SignInAndSaveTests : GameTest
         Assert.False(Shown(game, "Login/Window"));
         Assert.Equal(0, GlobalGameStateWrapper.GetLevelStars(6));
         Assert.Equal(6, StoredPlayer("acme", "u1").GetMaxLevelIndex());
+    }
+
+    [Fact]
+    public void ALoadThatFailsSendsTheLocalCopyOnceTheServerAnswers()
+    {
+        Returning(Player("u1", "Bob", 1, 0, 0));
+        PlayerPrefs.SetString("LocalSaveToken", "abcde");
+        PlayerPrefs.SetString("LastServerSaveToken", "abcde");
+        GlobalGameStateWrapper.SetFullLevelState(3, 900, 2);
+        FirebaseDatabase.Unreachable = true;
+        Start();
+        Run(0.2f);
+        FirebaseDatabase.Unreachable = false;
+        Run(1.1f);
+
+        Assert.False(Shown(game, "Login/Window"));
+        Assert.Equal(3, StoredPlayer("acme", "u1").GetMaxLevelIndex());
     }
 
     [Fact]
