@@ -41,6 +41,11 @@ namespace HackAttackOffice.GUI
             Close();
         }
 
+        void OnDestroy()
+        {
+            GlobalGameStateWrapper.OnAnyValueChangedEvent -= Show;
+        }
+
         private void LoadData()
         {
             // The try-again flag and the mail-sent flag persist across sessions. Once set, the

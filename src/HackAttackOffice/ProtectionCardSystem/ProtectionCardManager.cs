@@ -44,6 +44,11 @@ namespace HackAttackOffice.ProtectionCardSystem {
             LoadHend();
         }
 
+        void OnDestroy() {
+            LevelManager.OnLevelSkip -= CallHackAttackWindow;
+            LevelManager.OnWin -= CallHackAttackWindow;
+        }
+
 
         void SaveHend() {
             var s = JsonConvert.SerializeObject(_cards);

@@ -9,6 +9,10 @@ namespace HackAttackOffice.ProtectionCardSystem {
             gameObject.SetActive(false);
         }
 
+        void OnDestroy() {
+            LevelManager.OnLevelLoaded -= LevelLoaded;
+        }
+
         void LevelLoaded() {
             if (GlobalGameStateWrapper.CurrentSelectedLevelIndex == 1)
             {

@@ -23,6 +23,10 @@ namespace HackAttackOffice.Quiz {
             GlobalGameStateWrapper.OnAnyValueChangedEvent += RefreshQuizViewDisplay;
         }
 
+        void OnDestroy() {
+            GlobalGameStateWrapper.OnAnyValueChangedEvent -= RefreshQuizViewDisplay;
+        }
+
         public void CallQuiz(int step) {
             QuizCard card = GetQuiz(step);
             if (card != null)
