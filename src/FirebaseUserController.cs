@@ -177,6 +177,7 @@ public class FirebaseUserController : MonoBehaviour
 
                         isSuccesAuth = true;
                         CreateNewUserInGroup(group, userName, onResponse);
+                        break;
                     }
                 }
 

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Unity engine's web requests (UnityEngine.Networking): UnityWebRequest.Post sends
  * the WWWForm for real, url-encoded, with HttpClient; the operation that Send returns is done when
- * the answer has come, and a coroutine that yields it waits until then.
+ * the answer has come, and a coroutine that yields it waits until then. Dispose has nothing to
+ * release here.
  */
 using System.Net;
 using System.Net.Http;
@@ -35,6 +36,10 @@ namespace UnityEngine.Networking
         public static string EscapeURL(string s)
         {
             return WebUtility.UrlEncode(s);
+        }
+
+        public void Dispose()
+        {
         }
 
         public UnityWebRequestAsyncOperation Send()

@@ -64,9 +64,9 @@ namespace HackAttackOffice.GUI
                 return;
             }
 
-            // Scored against the fixed 30, not the total answered, for example 21 correct gives 70
-            // and passes. Submit later divides by the real total.
-            int result = (correct*100) / QuizCount;
+            // Scored against the total answered, as Submit scores it: 21 of 30 gives 70 and passes,
+            // 21 of 40 gives 52.
+            int result = (correct*100) / totalQ;
             if (result < 70)
             {
                 if (!isTryAgainShowed)
@@ -243,6 +243,7 @@ namespace HackAttackOffice.GUI
                 }
 
             }
+            WEBrequest.Dispose();
 
         }
     }
