@@ -1,10 +1,10 @@
 /*
  * Stand-in for the Unity engine (UnityEngine): objects, components, the scene hierarchy and the
- * lifecycle calls, with no rendering. Written from Unity's documented behaviour:
- * Awake once when an object is first active in the hierarchy, OnEnable/OnDisable on every change
- * of that, Start before the first Update, Destroy at the end of the frame, OnDestroy then, and
- * GetComponent, SetActive and PlayerPrefs only on the main thread. The class Host at the end is the
- * host side, the part of the Unity player that the example and the tests play.
+ * lifecycle calls, with no rendering. Written from Unity's documented behaviour: Awake once when
+ * an object is first active in the hierarchy, OnEnable/OnDisable on every change of that, Start
+ * before the first Update, Destroy and OnDestroy at the end of the frame, and GetComponent,
+ * SetActive and PlayerPrefs only on the main thread. The class Host at the end is the host side,
+ * the part of the Unity player that the example and the tests play.
  */
 using System;
 using System.Collections;
@@ -412,7 +412,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Forgets every object, as unloading the scene does: they read as destroyed from now on.
+        /// Forgets every object, as unloading the scene does: they read as destroyed from now on. The
+        /// calling thread is the main thread from now on.
         /// </summary>
         public static void Reset()
         {
