@@ -218,21 +218,21 @@ namespace Firebase.Database
         /// </summary>
         public DatabaseTask UpdateChildrenAsync(IDictionary<string, object> update)
         {
-            if (FirebaseDatabase.Unreachable)
-            {
-                return new DatabaseTask { IsFaulted = true };
-            }
-            FirebaseDatabase.Write(path, update.Select(pair => (pair.Key.Split('/', StringSplitOptions.RemoveEmptyEntries), pair.Value == null ? null : JToken.FromObject(pair.Value))).ToList());
-            return new DatabaseTask();
+            return Write(update.Select(pair => (pair.Key.Split('/', StringSplitOptions.RemoveEmptyEntries), pair.Value == null ? null : JToken.FromObject(pair.Value))).ToList());
         }
 
         private DatabaseTask Set(JToken value)
+        {
+            return Write(new[] { (new string[0], value) });
+        }
+
+        private DatabaseTask Write(IEnumerable<(string[] at, JToken value)> changes)
         {
             if (FirebaseDatabase.Unreachable)
             {
                 return new DatabaseTask { IsFaulted = true };
             }
-            FirebaseDatabase.Write(path, new[] { (new string[0], value) });
+            FirebaseDatabase.Write(path, changes);
             return new DatabaseTask();
         }
     }
