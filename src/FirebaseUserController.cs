@@ -55,15 +55,13 @@ public class FirebaseUserController : MonoBehaviour
         string lastSavedGroup = PlayerPrefs.GetString("last_saved_group");
         string lastSavedUserId = PlayerPrefs.GetString("last_saved_user");
 
-        DatabaseReference groupReference = this.groupReference.Child(lastSavedGroup).Child(FIREBASE_USERS_ROOT_NAME).Child(lastSavedUserId).Child("SaveToken");
+        DatabaseReference saveTokenReference = groupReference.Child(lastSavedGroup).Child(FIREBASE_USERS_ROOT_NAME).Child(lastSavedUserId).Child("SaveToken");
 
-        groupReference.GetValueAsync().ContinueWith(resp =>
+        saveTokenReference.GetValueAsync().ContinueWith(resp =>
         {
             if (!resp.IsFaulted)
             {
-                string tokenJson = (string)resp.Result.Value;
-
-                onDone(tokenJson);
+                onDone((string)resp.Result.Value);
             }
             else
             {
@@ -76,9 +74,9 @@ public class FirebaseUserController : MonoBehaviour
         string lastSavedGroup = PlayerPrefs.GetString("last_saved_group");
         string lastSavedUserId = PlayerPrefs.GetString("last_saved_user");
 
-        DatabaseReference groupReference = this.groupReference.Child(lastSavedGroup).Child(FIREBASE_USERS_ROOT_NAME).Child(lastSavedUserId);
+        DatabaseReference userReference = groupReference.Child(lastSavedGroup).Child(FIREBASE_USERS_ROOT_NAME).Child(lastSavedUserId);
 
-        groupReference.GetValueAsync().ContinueWithOnMainThread(resp =>
+        userReference.GetValueAsync().ContinueWithOnMainThread(resp =>
         {
             if (resp.IsFaulted)
             {
@@ -198,7 +196,7 @@ public class FirebaseUserController : MonoBehaviour
         PlayerPrefs.Save();
 
         FirebaseUser newUser = new FirebaseUser();
-        newUser.UserId = Guid.NewGuid().ToString(); ;
+        newUser.UserId = Guid.NewGuid().ToString();
         newUser.Login = userName;
         FirebaseUserName = userName;
 
@@ -210,13 +208,13 @@ public class FirebaseUserController : MonoBehaviour
 
         Debug.Log("Sending...");
 
-        groupReference.Child(group.groupId).Child(FIREBASE_USERS_ROOT_NAME).Child(newUser.UserId).SetRawJsonValueAsync(userSerialized).ContinueWithOnMainThread(task2 =>
+        groupReference.Child(group.groupId).Child(FIREBASE_USERS_ROOT_NAME).Child(newUser.UserId).SetRawJsonValueAsync(userSerialized).ContinueWithOnMainThread(task =>
         {
-            if (task2.IsFaulted)
+            if (task.IsFaulted)
             {
                 onComplete("Server error! Try again");
             }
-            else if (task2.IsCompleted)
+            else if (task.IsCompleted)
             {
                 onComplete("ok");
             }
