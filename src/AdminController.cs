@@ -60,7 +60,7 @@ public class AdminController : MonoBehaviour
         groupReference = rootReference.Child("Groups");
         // Fires when a child already under Groups changes. Additions and removals made from this
         // tool refresh through their own write callbacks instead.
-        groupReference.ChildChanged += HandleChildAdded;
+        groupReference.ChildChanged += HandleChildChanged;
         // First load. The grid stays empty until this fetch completes.
         GetGroupList();
     }
@@ -132,7 +132,7 @@ public class AdminController : MonoBehaviour
     /// Fetches the whole Groups node again rather than patching the one changed child from
     /// args.Snapshot. A change reported with a database error is logged and skipped.
     /// </summary>
-    void HandleChildAdded(object sender, ChildChangedEventArgs args) 
+    void HandleChildChanged(object sender, ChildChangedEventArgs args) 
     {
         if (args.DatabaseError != null) 
         {
@@ -183,8 +183,8 @@ public class AdminController : MonoBehaviour
         {
             // Each value comes back as a parsed JSON object. ToString turns it back into text so
             // FirebaseGroupConverter can read that one group on its own.
-            string userText = value.ToString();
-            FirebaseGroup group = JsonConvert.DeserializeObject<FirebaseGroup>(userText, new FirebaseGroupConverter());
+            string groupText = value.ToString();
+            FirebaseGroup group = JsonConvert.DeserializeObject<FirebaseGroup>(groupText, new FirebaseGroupConverter());
             allGroupList.Add(group);
         }
         
