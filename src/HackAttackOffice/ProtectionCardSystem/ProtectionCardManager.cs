@@ -51,28 +51,25 @@ namespace HackAttackOffice.ProtectionCardSystem {
 
 
         void SaveHend() {
-            var s = JsonConvert.SerializeObject(_cards);
-            
-            GlobalGameStateWrapper.HackAttackHandData = s;
+            GlobalGameStateWrapper.HackAttackHandData = JsonConvert.SerializeObject(_cards);
         }
 
         void LoadHend() {
-            string s = GlobalGameStateWrapper.HackAttackHandData;
-            if (!string.IsNullOrEmpty(s))
+            string handData = GlobalGameStateWrapper.HackAttackHandData;
+            if (!string.IsNullOrEmpty(handData))
             {
                 // The saved indices must still be valid for the current _config; a shorter level
                 // or card array makes the lookups below throw.
-                _cards = JsonConvert.DeserializeObject<List<CardsInLevel>>(s);
+                _cards = JsonConvert.DeserializeObject<List<CardsInLevel>>(handData);
                 
 
                 for (int i = 0; i < _cards.Count; i++)
                 {
-                    HackAttackLevelConfigDatabase.HackAttackLevelConfig cfg = null;
-                    cfg = _config.LevelsConfig[_cards[i].level];
-                    HackAttackLevelObject.HackAttackCardConfig s1 = cfg.HackAttackObject.CardsConfig[_cards[i].cardIndex];
+                    HackAttackLevelConfigDatabase.HackAttackLevelConfig cfg = _config.LevelsConfig[_cards[i].level];
+                    HackAttackLevelObject.HackAttackCardConfig cardConfig = cfg.HackAttackObject.CardsConfig[_cards[i].cardIndex];
 
-                    if (!_hand.CollectedCards.Contains(s1.Card)) {
-                        _hand.CollectedCards.Add(s1.Card);
+                    if (!_hand.CollectedCards.Contains(cardConfig.Card)) {
+                        _hand.CollectedCards.Add(cardConfig.Card);
                     }
                 }
             }
@@ -174,9 +171,9 @@ namespace HackAttackOffice.ProtectionCardSystem {
         /// Passing false clears only the in-memory hand and keeps the saved level/card list, as
         /// Start relies on before loading.
         /// </summary>
-        public void CreateNewHandCollection(bool t=true) {
+        public void CreateNewHandCollection(bool clearSavedHand=true) {
             _hand.CollectedCards = new List<CardDatabaseObject>();
-            if (t)
+            if (clearSavedHand)
             {
                 _cards = new List<CardsInLevel>();
                 SaveHend();
