@@ -38,8 +38,7 @@ namespace HackAttackOffice.GUI {
 
                 // The local player's box is filled only when stats were given; it is not part of
                 // the list above.
-                var tt = ServerSavesManager.GetLocalPlayerCurrentStats();
-                OwnUserBox.SetData(tt);
+                OwnUserBox.SetData(ServerSavesManager.GetLocalPlayerCurrentStats());
             }
             gameObject.SetActive(true);
         }

@@ -47,8 +47,7 @@ namespace HackAttackOffice.GUI {
             gameObject.SetActive(true);
 
             // Shown once per device; the flag lives in PlayerPrefs.
-            var shwt = PlayerPrefs.GetInt(ShowedTutorialWindow, 0);
-            if (shwt == 0)
+            if (PlayerPrefs.GetInt(ShowedTutorialWindow, 0) == 0)
             {
                 PopQuizTutorialWindow.instance.Show();
                 PlayerPrefs.SetInt(ShowedTutorialWindow, 1);
