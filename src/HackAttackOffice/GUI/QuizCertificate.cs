@@ -185,8 +185,8 @@ namespace HackAttackOffice.GUI
                     break;
             }
             Debug.Log("PostData PPref found = " + postDataURL);
-            // Only the logs use this URL; the request below posts the form to postDataURL. The
-            // e-mail is appended here without escaping.
+            // Built but not used: the logs and the request below take postDataURL, and the request
+            // posts the form. The e-mail is appended here without escaping.
             string post_url = postDataURL + 
                 pathInfo.EmailGet + emailAddress + 
                 pathInfo.NameGet + UnityWebRequest.EscapeURL(name) +
@@ -194,56 +194,56 @@ namespace HackAttackOffice.GUI
                 pathInfo.IdentGet + UnityWebRequest.EscapeURL(groupName) + 
                 pathInfo.ScoreGet + UnityWebRequest.EscapeURL(totalScore);
             Debug.Log("PostData NEW dest ready = " + postDataURL);
-            WWWForm aform = new WWWForm();
-            aform.AddField("client_email", emailAddress);
-            aform.AddField("client_score", totalScore);
-            aform.AddField("client_ident", groupName);
-            aform.AddField("client_stage", certStr);
-            aform.AddField("client_name", name);
-            UnityWebRequest WEBrequest = UnityWebRequest.Post(postDataURL, aform);
-            WEBrequest.downloadHandler = new DownloadHandlerBuffer();
-            yield return WEBrequest.Send();//send request
+            WWWForm form = new WWWForm();
+            form.AddField("client_email", emailAddress);
+            form.AddField("client_score", totalScore);
+            form.AddField("client_ident", groupName);
+            form.AddField("client_stage", certStr);
+            form.AddField("client_name", name);
+            UnityWebRequest webRequest = UnityWebRequest.Post(postDataURL, form);
+            webRequest.downloadHandler = new DownloadHandlerBuffer();
+            yield return webRequest.Send();//send request
             // Only network errors are handled here. HTTP failures come through the else branch,
             // where the JSON status field decides success.
-            if (WEBrequest.isNetworkError)
+            if (webRequest.isNetworkError)
             {
-                Debug.Log("fatal err    is " + WEBrequest.isNetworkError);
-                Debug.Log("fatal err    is " + WEBrequest.error);
-                Debug.Log("fatal resp   is " + WEBrequest.responseCode);
-                Debug.Log("fatal buffer is " + WEBrequest.downloadHandler.text);
-                Debug.LogError("Error occurred: " + WEBrequest.downloadHandler.text);
+                Debug.Log("fatal err    is " + webRequest.isNetworkError);
+                Debug.Log("fatal err    is " + webRequest.error);
+                Debug.Log("fatal resp   is " + webRequest.responseCode);
+                Debug.Log("fatal buffer is " + webRequest.downloadHandler.text);
+                Debug.LogError("Error occurred: " + webRequest.downloadHandler.text);
             }
             else {
-                Debug.Log("req-ok err    is " + WEBrequest.isNetworkError);
-                Debug.Log("req-ok error  is " + WEBrequest.error);
-                Debug.Log("req-ok resp   is " + WEBrequest.responseCode);
-                Debug.Log("req-ok buffer is " + WEBrequest.downloadHandler.text);
+                Debug.Log("req-ok err    is " + webRequest.isNetworkError);
+                Debug.Log("req-ok error  is " + webRequest.error);
+                Debug.Log("req-ok resp   is " + webRequest.responseCode);
+                Debug.Log("req-ok buffer is " + webRequest.downloadHandler.text);
 
-                MyRespClass json = JsonUtility.FromJson<MyRespClass>(WEBrequest.downloadHandler.text);
+                MyRespClass response = JsonUtility.FromJson<MyRespClass>(webRequest.downloadHandler.text);
 
-                Debug.Log("status  is " + json.status);
-                Debug.Log("msg     is " + json.msg);
-                Debug.Log("data    is " + json.data);
+                Debug.Log("status  is " + response.status);
+                Debug.Log("msg     is " + response.msg);
+                Debug.Log("data    is " + response.data);
 
-                Debug.Log("Responce status: " + json.status);
-                if (json.status == 200)
+                Debug.Log("Responce status: " + response.status);
+                if (response.status == 200)
                 {
-                    Debug.Log("Sucsccess: " + json.data);
+                    Debug.Log("Sucsccess: " + response.data);
                 }
-                else if (json.status == 202)
+                else if (response.status == 202)
                 {
-                    Debug.LogError("Sucsccess: " + json.data);
+                    Debug.LogError("Sucsccess: " + response.data);
                 }
-                else if (json.status >= 400)
+                else if (response.status >= 400)
                 {
-                    Debug.LogError("Error occurred: " + json.data);
+                    Debug.LogError("Error occurred: " + response.data);
                 }
                 else {
-                    Debug.LogError("error buffer is " + json.data);
+                    Debug.LogError("error buffer is " + response.data);
                 }
 
             }
-            WEBrequest.Dispose();
+            webRequest.Dispose();
 
         }
     }
