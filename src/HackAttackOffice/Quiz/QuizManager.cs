@@ -39,13 +39,13 @@ namespace HackAttackOffice.Quiz {
         }
 
         private QuizCard GetQuiz(int step) {
-            int curId = GlobalGameStateWrapper.CurrentSelectedLevelIndex;
+            int levelIndex = GlobalGameStateWrapper.CurrentSelectedLevelIndex;
             // One level in each step maps to no quiz. With step 5, level 7 gives 7 - 1 - 1 = 5.
             // Negative results pass the check below and throw on the lookup.
-            int req = curId - 1 - Mathf.FloorToInt((float)curId / step);
-            if (req < database.Cards.Count) {
-                currentQuizID = req;
-                return database.Cards[req];
+            int quizIndex = levelIndex - 1 - Mathf.FloorToInt((float)levelIndex / step);
+            if (quizIndex < database.Cards.Count) {
+                currentQuizID = quizIndex;
+                return database.Cards[quizIndex];
             }
             return null;
         }
