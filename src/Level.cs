@@ -16,7 +16,7 @@ public class Level : MonoBehaviour
     {
         if (GlobalGameStateWrapper.GetLevelStars(number - 1) > 0)
         {
-            lockimage.gameObject.SetActive(false);
+            lockimage.SetActive(false);
             label.text = string.Empty + number;
         }
 
