@@ -30,8 +30,6 @@ public class LoginControllerUI : MonoBehaviour
         }
 
         CheckActiveGroup();
-
-        return;
     }
 
     void CheckActiveGroup()
