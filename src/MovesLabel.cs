@@ -16,12 +16,12 @@ public class MovesLabel : MonoBehaviour
         // followed.
         if (LevelManager.THIS != null)
         {
-            LevelManager.THIS.OnLimitTypeChange += ChangeText;
-            ChangeText();
+            LevelManager.THIS.OnLimitTypeChange += ChangeSprite;
+            ChangeSprite();
         }
     }
 
-    void ChangeText()
+    void ChangeSprite()
     {
         if (LevelManager.THIS.limitType == LimitType.moves)
         {
@@ -37,7 +37,7 @@ public class MovesLabel : MonoBehaviour
     {
         if (LevelManager.THIS != null)
         {
-            LevelManager.THIS.OnLimitTypeChange -= ChangeText;
+            LevelManager.THIS.OnLimitTypeChange -= ChangeSprite;
         }
     }
 }
