@@ -254,8 +254,8 @@ public class ServerSavesManager : MonoBehaviour
             if (serverSaveDataMaxLevelIndex == localSaveMaxLevelIndex)
             {
                 var localSaveCorrectAnswersCount = localSaveData.GetTotalCorrectAnswersCount();
-                var saveCorrectAnswersCount = serverSaveData.GetTotalCorrectAnswersCount();
-                if (localSaveCorrectAnswersCount < saveCorrectAnswersCount)
+                var serverSaveCorrectAnswersCount = serverSaveData.GetTotalCorrectAnswersCount();
+                if (localSaveCorrectAnswersCount < serverSaveCorrectAnswersCount)
                 {
                     isServerSaveOutdated = false;
                 }
