@@ -44,9 +44,9 @@ public class FirebaseUserController : MonoBehaviour
 
     private void InitFireBase()
     {
-        FirebaseDataScriptableObject dependency = FirebaseDataLoader.GetFirebaseData();
+        FirebaseDataScriptableObject firebaseData = FirebaseDataLoader.GetFirebaseData();
 
-        FirebaseApp.DefaultInstance.SetEditorDatabaseUrl(dependency.DatabaseUrl);
+        FirebaseApp.DefaultInstance.SetEditorDatabaseUrl(firebaseData.DatabaseUrl);
         rootReference = FirebaseDatabase.DefaultInstance.RootReference;
         groupReference = rootReference.Child(FIREBASE_GROUPS_ROOT_NAME);
     }
